@@ -18,10 +18,8 @@ public static class NpgSqlDbContextExtension
         string migrationHistoryName = MigrationHistoryName,
         string migrationHistorySchema = MigrationHistorySchema) where T : BaseEntityContext
     {
-        var connectionString = configuration.GetConnectionString(connectionName)!;
-
-        services.AddNpgSqlDbContext<T>(connectionString, postInitializeAction, migrationHistoryName,
-            migrationHistorySchema);
+        services.AddNpgSqlDbContext<T>(configuration.GetConnectionString(connectionName)!, postInitializeAction,
+            migrationHistoryName, migrationHistorySchema);
 
         return services;
     }
